@@ -283,7 +283,7 @@ public partial class MainPage : ContentPage
             var idsList = new List<string>();
             foreach (var url in urls)
             {
-                var html = HttpRequestHelper.HttpGet("https://www.douyin.com"+url,"",true,WebSourceUrl);
+                var html = HttpRequestHelper.HttpGet(Setting.getConfig("douyin_url")+url,"",true,WebSourceUrl);
                 var aweme_list = JsonConvert.DeserializeObject<DouyinWebDataAwemeList>(html);
                 if (aweme_list != null)
                 {
