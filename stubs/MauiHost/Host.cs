@@ -1,5 +1,6 @@
 // Stand-in for the MAUI platform host, which does not run on Linux: it gives MAUI a UI thread
-// dispatcher, builds the app with MauiProgram.CreateMauiApp and creates its window, with no screen.
+// dispatcher, builds the app with MauiProgram.CreateMauiApp and creates its window, with no screen,
+// and gives the page's WebView the chromium handler.
 using System.Collections.Concurrent;
 using LiveAnchoView;
 using Microsoft.Maui.Dispatching;
@@ -14,7 +15,11 @@ public static class Host
         var mauiApp = MauiProgram.CreateMauiApp();
         var context = new MauiContext(mauiApp.Services);
         var window = (Window)mauiApp.Services.GetRequiredService<IApplication>().CreateWindow(new ActivationState(context));
-        return (MainPage)window.Page!;
+        var page = (MainPage)window.Page!;
+        var handler = new ChromiumWebViewHandler();
+        handler.SetMauiContext(context);
+        page.FindByName<WebView>("webView").Handler = handler;
+        return page;
     }
 }
 
