@@ -281,9 +281,10 @@ public partial class MainPage : ContentPage
             urlsEv = urlsEv.Replace("\\\\\"", "\\\"");
             var urls = JsonConvert.DeserializeObject<List<string>>(urlsEv);
             var idsList = new List<string>();
+            var douyinUrl = Setting.getConfig("douyin_url");
             foreach (var url in urls)
             {
-                var html = HttpRequestHelper.HttpGet(Setting.getConfig("douyin_url")+url,"",true,WebSourceUrl);
+                var html = HttpRequestHelper.HttpGet(douyinUrl+url,"",true,WebSourceUrl);
                 var aweme_list = JsonConvert.DeserializeObject<DouyinWebDataAwemeList>(html);
                 if (aweme_list != null)
                 {
