@@ -216,7 +216,7 @@ public partial class MainPage : ContentPage
                 foreach (string cookie in cookies)
                 {
                     if (cookie.Contains("=")) {
-                        string[] ets = cookie.Split("=");
+                        string[] ets = cookie.Split("=", 2);
                         LiveAnchoView.util.HttpRequestHelper.cookie.Add(new Cookie(ets[0].ToString().Trim(), ets[1].ToString().Trim(), "/", "douyin.com"));
                     };                   
                 }

@@ -134,7 +134,7 @@ public class MainPageTests(AppFixture app) : IClassFixture<AppFixture>
         Assert.Equal([(300, 1), (500, 3)], videos[0].video.bitRateList.Select(bitRate => (bitRate.dataSize, bitRate.qualityType)));
         var fallback = Assert.Single(videos[2].video.bitRateList);
         Assert.Equal((900, "https://v.example/7004/play.mp4"), (fallback.dataSize, fallback.playAddr.Single().src));
-        Assert.Equal("standin", HttpRequestHelper.cookie.GetCookies(new Uri("https://www.douyin.com"))["ttwid"]?.Value);
+        Assert.Equal("c3RhbmRpbg==", HttpRequestHelper.cookie.GetCookies(new Uri("https://www.douyin.com"))["ttwid"]?.Value);
         await Until(() => !Find("webView").IsVisible && Find("blazorWebView").IsVisible, 5);
     }
 
