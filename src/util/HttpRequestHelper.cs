@@ -12,11 +12,10 @@ namespace LiveAnchoView.util
         public static string HttpGet(string url, CookieContainer? cookies = null, bool useCookie = false,string referUrl=null,int gz =0)
         {
 
-            // Locks on the shared static container, so all requests run one at a time. The cookies
-            // argument is never used.
+            // Locks on the shared static container, so all requests run one at a time.
             lock (cookie)
             {
-                using (HttpWebResponse response = GetWebResponse(url, cookie, "GET", useCookie, referUrl, gz))
+                using (HttpWebResponse response = GetWebResponse(url, cookies, "GET", useCookie, referUrl, gz))
                 {
                     if(response == null)
                     {
@@ -72,10 +71,6 @@ namespace LiveAnchoView.util
                 }
                 request.CookieContainer = cookies;
             }
-
-            // This always replaces the container chosen above, so every request sends and stores
-            // the shared static cookies whatever useCookie and cookies are.
-            request.CookieContainer = HttpRequestHelper.cookie;
 
             // Only GET is carried out. Any other method returns null and sends nothing.
             if ("GET".Equals(method))
