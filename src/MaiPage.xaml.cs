@@ -258,6 +258,10 @@ public partial class MainPage : ContentPage
                     webView.IsVisible = true;
                     blazorWebView.IsVisible = false;
                 });
+                // The close timer starts again while the slider is pending, so it does not unload the
+                // WebView while the user is still solving it.
+                TimeoutCloseTimer?.Stop();
+                TimeoutCloseTimer?.Start();
                 await Task.Delay(2000);
             }
             // Each scroll to the bottom asks the page for the next batch of posts. The 2 second
