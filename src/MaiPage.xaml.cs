@@ -58,7 +58,7 @@ public partial class MainPage : ContentPage
         TimeoutPageLoadedTimer = new(1000 * 30);//加载超时
         // If the page never reports success, the loading screen is swapped for the Blazor view
         // after 30 seconds anyway.
-        TimeoutPageLoadedTimer.Elapsed += (object render, ElapsedEventArgs e) =>
+        TimeoutPageLoadedTimer.Elapsed += (object? sender, ElapsedEventArgs e) =>
         {
             Microsoft.Maui.Controls.Application.Current.Dispatcher.Dispatch(async () =>
             {
@@ -216,8 +216,8 @@ public partial class MainPage : ContentPage
                 foreach (string cookie in cookies)
                 {
                     if (cookie.Contains("=")) {
-                        string[] ets = cookie.Split("=", 2);
-                        LiveAnchoView.util.HttpRequestHelper.cookie.Add(new Cookie(ets[0].ToString().Trim(), ets[1].ToString().Trim(), "/", "douyin.com"));
+                        string[] nameValue = cookie.Split("=", 2);
+                        HttpRequestHelper.cookie.Add(new Cookie(nameValue[0].Trim(), nameValue[1].Trim(), "/", "douyin.com"));
                     };                   
                 }
             }
@@ -406,7 +406,7 @@ public partial class MainPage : ContentPage
             // A page that defines verify_data is a verification page. No data is read from it, and
             // it is shown so the user can solve it. Its later Navigated event starts the parse
             // again.
-            verifyDataPage = (veriffyEv == "true" ? true : false);
+            verifyDataPage = veriffyEv == "true";
             if (!verifyDataPage)
             {
                 var render = "null";
