@@ -5,9 +5,9 @@ namespace LiveAnchoView.Data.inc
 {
     public class BaseVi
     {
-        public BaseVi(string body1, string dt)
+        public BaseVi(string body, string dt)
         {   
-            this.body = body1;
+            this.body = body;
 
             this.dt = dt;
         }
